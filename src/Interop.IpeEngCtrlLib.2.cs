@@ -4,6 +4,13 @@ using System.Runtime.InteropServices;
 namespace IpeEngCtrlLib
 {
     [ComImport]
+    [Guid("C63C2606-C18A-4B24-A7A6-05BB19E1AECD")]
+    [CoClass(typeof(EngineClass))]
+    public interface Engine : IEngine, _IEngineEvents_Event
+    {
+    }
+
+    [ComImport]
     [ClassInterface(ClassInterfaceType.None)]
     [Guid("F8962A43-6147-4874-9C08-749462A5AC9B")]
     [TypeLibType(TypeLibTypeFlags.FCanCreate)]
@@ -434,5 +441,21 @@ namespace IpeEngCtrlLib
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(105)]
         public virtual extern I_ENG_ERROR RoiEvaluate([In, MarshalAs(UnmanagedType.BStr)] string bstrRoi);
+
+        public virtual extern event _IEngineEvents_RunCompletedEventHandler RunCompleted;
+
+        public virtual extern event _IEngineEvents_ReporterDisplayEventHandler ReporterDisplay;
+
+        public virtual extern event _IEngineEvents_ReporterClearEventHandler ReporterClear;
+
+        public virtual extern event _IEngineEvents_OnRunErrorEventHandler OnRunError;
+
+        public virtual extern event _IEngineEvents_RunStopEventHandler RunStop;
+
+        public virtual extern event _IEngineEvents_UserProgramEventEventHandler UserProgramEvent;
+
+        public virtual extern event _IEngineEvents_BeforeLoadEventHandler BeforeLoad;
+
+        public virtual extern event _IEngineEvents_AfterLoadEventHandler AfterLoad;
     }
 }

@@ -159,4 +159,25 @@ namespace IpeEngCtrlLib {
     
     [System.Runtime.InteropServices.ComVisibleAttribute(false)]
     public delegate void _IEngineEvents_UserProgramEventEventHandler(int nEventId);
+    
+    [System.Runtime.InteropServices.ComEventInterfaceAttribute(typeof(IpeEngCtrlLib._IEngineEvents), typeof(IpeEngCtrlLib._IEngineEvents_EventProvider))]
+    [System.Runtime.InteropServices.ComVisibleAttribute(false)]
+    public interface _IEngineEvents_Event {
+        
+        event IpeEngCtrlLib._IEngineEvents_RunCompletedEventHandler RunCompleted;
+        
+        event IpeEngCtrlLib._IEngineEvents_ReporterDisplayEventHandler ReporterDisplay;
+        
+        event IpeEngCtrlLib._IEngineEvents_ReporterClearEventHandler ReporterClear;
+        
+        event IpeEngCtrlLib._IEngineEvents_OnRunErrorEventHandler OnRunError;
+        
+        event IpeEngCtrlLib._IEngineEvents_RunStopEventHandler RunStop;
+        
+        event IpeEngCtrlLib._IEngineEvents_UserProgramEventEventHandler UserProgramEvent;
+        
+        event IpeEngCtrlLib._IEngineEvents_BeforeLoadEventHandler BeforeLoad;
+        
+        event IpeEngCtrlLib._IEngineEvents_AfterLoadEventHandler AfterLoad;
+    }
 }

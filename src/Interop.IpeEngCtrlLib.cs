@@ -619,6 +619,31 @@ namespace IpeEngCtrlLib {
         }
 
         /// <summary>
+        /// Detaches every listed sink by its cookie and releases the connection point. It also runs
+        /// on the finalizer thread, so no exception leaves it; both fields end null either way.
+        /// </summary>
+        ~_IEngineEvents_EventProvider() {
+            System.Threading.Monitor.Enter(this);
+            try {
+                if (m_ConnectionPoint != null) {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    for (int i = 0; i < cnt; i++) {
+                        _IEngineEvents_SinkHelper helper = (_IEngineEvents_SinkHelper)m_aEventSinkHelpers[i];
+                        m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                    }
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                }
+            }
+            catch (System.Exception) {
+            }
+            finally {
+                m_ConnectionPoint = null;
+                m_aEventSinkHelpers = null;
+                System.Threading.Monitor.Exit(this);
+            }
+        }
+
+        /// <summary>
         /// Finds the nonpublic instance method named Finalize by reflection and invokes it.
         /// Finalization is then suppressed so the garbage collector does not run it again for this
         /// object.
