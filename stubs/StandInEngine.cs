@@ -446,6 +446,15 @@ public sealed class StandInEngine : Engine, IConnectionPointContainer, IConnecti
 
     private static I_ENG_ERROR Found(object item) => item == null ? NotFound : OK;
 
+    private static I_ENG_ERROR Store<T>(T item, Action<T> store) where T : class
+    {
+        if (item != null)
+        {
+            store(item);
+        }
+        return Found(item);
+    }
+
     private Screen So(string name) => screens.GetValueOrDefault(name);
 
     public I_ENG_ERROR SoCameraSet(string bstrSo, int nCam)
@@ -562,22 +571,12 @@ public sealed class StandInEngine : Engine, IConnectionPointContainer, IConnecti
         return Found(So(bstrSo));
     }
 
-    private I_ENG_ERROR SoStore(string bstrSo, Action<Screen> store)
-    {
-        Screen so = So(bstrSo);
-        if (so != null)
-        {
-            store(so);
-        }
-        return Found(so);
-    }
-
-    public I_ENG_ERROR SoLiveSet(string bstrSo, int bEnable) => SoStore(bstrSo, so => so.Live = bEnable);
-    public I_ENG_ERROR SoTriggerSet(string bstrSo, int bExtTrig) => SoStore(bstrSo, so => so.Trigger = bExtTrig);
-    public I_ENG_ERROR SoTimeoutSet(string bstrSo, int nTimeoutMs) => SoStore(bstrSo, so => so.Timeout = nTimeoutMs);
-    public I_ENG_ERROR SoEnableDisplayCallback(string bstrSo, int bEnable) => SoStore(bstrSo, so => so.DisplayCallback = bEnable);
-    public I_ENG_ERROR SoSetRemDispGraphics(string bstrSo, int bEnable) => SoStore(bstrSo, so => so.RemoteGraphics = bEnable);
-    public I_ENG_ERROR SoCameraTileSet(string bstrSo, int horizontal, int vertical) => SoStore(bstrSo, so => (so.TilesX, so.TilesY) = (horizontal, vertical));
+    public I_ENG_ERROR SoLiveSet(string bstrSo, int bEnable) => Store(So(bstrSo), so => so.Live = bEnable);
+    public I_ENG_ERROR SoTriggerSet(string bstrSo, int bExtTrig) => Store(So(bstrSo), so => so.Trigger = bExtTrig);
+    public I_ENG_ERROR SoTimeoutSet(string bstrSo, int nTimeoutMs) => Store(So(bstrSo), so => so.Timeout = nTimeoutMs);
+    public I_ENG_ERROR SoEnableDisplayCallback(string bstrSo, int bEnable) => Store(So(bstrSo), so => so.DisplayCallback = bEnable);
+    public I_ENG_ERROR SoSetRemDispGraphics(string bstrSo, int bEnable) => Store(So(bstrSo), so => so.RemoteGraphics = bEnable);
+    public I_ENG_ERROR SoCameraTileSet(string bstrSo, int horizontal, int vertical) => Store(So(bstrSo), so => (so.TilesX, so.TilesY) = (horizontal, vertical));
     public I_ENG_ERROR SoImageUpdate(string bstrSo) => Found(So(bstrSo));
     public I_ENG_ERROR SoImageToClipboard(string bstrSo, int bGraphics) => Found(So(bstrSo));
 
@@ -660,25 +659,11 @@ public sealed class StandInEngine : Engine, IConnectionPointContainer, IConnecti
         return result == OK ? RoiCoordSet(bstrRoi, nCoordIndex, x + nDx, y + nDy) : result;
     }
 
-    public I_ENG_ERROR RoiMove(string bstrRoi, int nDx, int nDy)
-    {
-        Roi roi = R(bstrRoi);
-        if (roi != null)
-        {
-            roi.Points = roi.Points.Select(p => (p.X + nDx, p.Y + nDy)).ToList();
-        }
-        return Found(roi);
-    }
+    public I_ENG_ERROR RoiMove(string bstrRoi, int nDx, int nDy) =>
+        Store(R(bstrRoi), roi => roi.Points = roi.Points.Select(p => (p.X + nDx, p.Y + nDy)).ToList());
 
-    public I_ENG_ERROR RoiFlagsSet(string bstrRoi, int nFlag)
-    {
-        Roi roi = R(bstrRoi);
-        if (roi != null)
-        {
-            roi.Flags = nFlag;
-        }
-        return Found(roi);
-    }
+    public I_ENG_ERROR RoiFlagsSet(string bstrRoi, int nFlag) =>
+        Store(R(bstrRoi), roi => roi.Flags = nFlag);
 
     public I_ENG_ERROR RoiFlagsGet(string bstrRoi, out int pnFlag)
     {
@@ -717,15 +702,8 @@ public sealed class StandInEngine : Engine, IConnectionPointContainer, IConnecti
         return Found(roi);
     }
 
-    public I_ENG_ERROR RoiRotationSet(string bstrRoi, double dAngle)
-    {
-        Roi roi = R(bstrRoi);
-        if (roi != null)
-        {
-            roi.Rotation = dAngle;
-        }
-        return Found(roi);
-    }
+    public I_ENG_ERROR RoiRotationSet(string bstrRoi, double dAngle) =>
+        Store(R(bstrRoi), roi => roi.Rotation = dAngle);
 
     public I_ENG_ERROR RoiRotationGet(string bstrRoi, out double pdAngle)
     {
