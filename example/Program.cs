@@ -54,13 +54,7 @@ static string Value(Engine engine, string name, I_VAR_TYPE type)
         case I_VAR_TYPE.I_VAR_STRING:
             engine.VarGetString(name, out string s);
             return s;
-        case I_VAR_TYPE.I_VAR_POINT:
-            engine.VarGetPoint(name, out I_POINT p);
-            return $"({p.x}, {p.y})";
-        case I_VAR_TYPE.I_VAR_LINE:
-            engine.VarGetLine(name, out I_LINE l);
-            return $"(a {l.a}, d {l.d})";
         default:
-            return "(array)";
+            return "(not a type of inspection files)";
     }
 }
