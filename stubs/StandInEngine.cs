@@ -455,6 +455,12 @@ public sealed class StandInEngine : Engine, IConnectionPointContainer, IConnecti
         return Found(item);
     }
 
+    private static I_ENG_ERROR Read<T, TValue>(T item, Func<T, TValue> read, out TValue value) where T : class
+    {
+        value = item == null ? default(TValue) : read(item);
+        return Found(item);
+    }
+
     private Screen So(string name) => screens.GetValueOrDefault(name);
 
     public I_ENG_ERROR SoCameraSet(string bstrSo, int nCam)
@@ -559,17 +565,11 @@ public sealed class StandInEngine : Engine, IConnectionPointContainer, IConnecti
         return Found(so);
     }
 
-    public I_ENG_ERROR SoSourceGet(string bstrSo, out string pbstrSource)
-    {
-        pbstrSource = So(bstrSo)?.Source;
-        return Found(So(bstrSo));
-    }
+    public I_ENG_ERROR SoSourceGet(string bstrSo, out string pbstrSource) =>
+        Read(So(bstrSo), so => so.Source, out pbstrSource);
 
-    public I_ENG_ERROR SoCameraGet(string bstrSo, out int pnCam)
-    {
-        pnCam = So(bstrSo)?.Cam ?? 0;
-        return Found(So(bstrSo));
-    }
+    public I_ENG_ERROR SoCameraGet(string bstrSo, out int pnCam) =>
+        Read(So(bstrSo), so => so.Cam, out pnCam);
 
     public I_ENG_ERROR SoLiveSet(string bstrSo, int bEnable) => Store(So(bstrSo), so => so.Live = bEnable);
     public I_ENG_ERROR SoTriggerSet(string bstrSo, int bExtTrig) => Store(So(bstrSo), so => so.Trigger = bExtTrig);
@@ -580,23 +580,14 @@ public sealed class StandInEngine : Engine, IConnectionPointContainer, IConnecti
     public I_ENG_ERROR SoImageUpdate(string bstrSo) => Found(So(bstrSo));
     public I_ENG_ERROR SoImageToClipboard(string bstrSo, int bGraphics) => Found(So(bstrSo));
 
-    public I_ENG_ERROR SoTriggerGet(string bstrSo, out int pbExtTrig)
-    {
-        pbExtTrig = So(bstrSo)?.Trigger ?? 0;
-        return Found(So(bstrSo));
-    }
+    public I_ENG_ERROR SoTriggerGet(string bstrSo, out int pbExtTrig) =>
+        Read(So(bstrSo), so => so.Trigger, out pbExtTrig);
 
-    public I_ENG_ERROR SoTimeoutGet(string bstrSo, out int pnTimeoutMs)
-    {
-        pnTimeoutMs = So(bstrSo)?.Timeout ?? 0;
-        return Found(So(bstrSo));
-    }
+    public I_ENG_ERROR SoTimeoutGet(string bstrSo, out int pnTimeoutMs) =>
+        Read(So(bstrSo), so => so.Timeout, out pnTimeoutMs);
 
-    public I_ENG_ERROR SoGetRemDispGraphics(string bstrSo, out int pbEnable)
-    {
-        pbEnable = So(bstrSo)?.RemoteGraphics ?? 0;
-        return Found(So(bstrSo));
-    }
+    public I_ENG_ERROR SoGetRemDispGraphics(string bstrSo, out int pbEnable) =>
+        Read(So(bstrSo), so => so.RemoteGraphics, out pbEnable);
 
     public I_ENG_ERROR SoImageToWorld(string bstrSo, double dImageX, double dImageY, out double pdWorldX, out double pdWorldY)
     {
@@ -641,7 +632,10 @@ public sealed class StandInEngine : Engine, IConnectionPointContainer, IConnecti
         {
             roi.Points.Add((nCoord0, nCoord1));
         }
-        roi.Points[nCoordIndex] = (nCoord0, nCoord1);
+        else
+        {
+            roi.Points[nCoordIndex] = (nCoord0, nCoord1);
+        }
         return OK;
     }
 
@@ -665,11 +659,8 @@ public sealed class StandInEngine : Engine, IConnectionPointContainer, IConnecti
     public I_ENG_ERROR RoiFlagsSet(string bstrRoi, int nFlag) =>
         Store(R(bstrRoi), roi => roi.Flags = nFlag);
 
-    public I_ENG_ERROR RoiFlagsGet(string bstrRoi, out int pnFlag)
-    {
-        pnFlag = R(bstrRoi)?.Flags ?? 0;
-        return Found(R(bstrRoi));
-    }
+    public I_ENG_ERROR RoiFlagsGet(string bstrRoi, out int pnFlag) =>
+        Read(R(bstrRoi), roi => roi.Flags, out pnFlag);
 
     private I_ENG_ERROR RoiFlagGet(string bstrRoi, I_ROI_FLAGS flag, out int pbFlag)
     {
@@ -705,18 +696,11 @@ public sealed class StandInEngine : Engine, IConnectionPointContainer, IConnecti
     public I_ENG_ERROR RoiRotationSet(string bstrRoi, double dAngle) =>
         Store(R(bstrRoi), roi => roi.Rotation = dAngle);
 
-    public I_ENG_ERROR RoiRotationGet(string bstrRoi, out double pdAngle)
-    {
-        pdAngle = R(bstrRoi)?.Rotation ?? 0;
-        return Found(R(bstrRoi));
-    }
+    public I_ENG_ERROR RoiRotationGet(string bstrRoi, out double pdAngle) =>
+        Read(R(bstrRoi), roi => roi.Rotation, out pdAngle);
 
-    public I_ENG_ERROR RoiTypeGet(string bstrRoi, out string pbstrRoiType)
-    {
-        int count = R(bstrRoi)?.Points.Count ?? 0;
-        pbstrRoiType = R(bstrRoi) == null ? null : count == 1 ? "Point" : count == 2 ? "Line" : "Polygon";
-        return Found(R(bstrRoi));
-    }
+    public I_ENG_ERROR RoiTypeGet(string bstrRoi, out string pbstrRoiType) =>
+        Read(R(bstrRoi), roi => roi.Points.Count == 1 ? "Point" : roi.Points.Count == 2 ? "Line" : "Polygon", out pbstrRoiType);
 
     public I_ENG_ERROR RoiGetNames(string bstrSoName, out string[] paval)
     {
