@@ -157,18 +157,12 @@ namespace IpeEngCtrlLib {
         /// two threads cannot both initialize.
         /// </summary>
         private void Init() {
-            System.Runtime.InteropServices.ComTypes.IConnectionPoint pCP = null;
-            // The interface ID of the engine's event interface, given as the raw sixteen bytes
-            // that the Guid constructor takes.
-            Guid g = new Guid(new byte[16] {
-                0x4c, 0xe, 0x1f, 0x54, 0x56, 0xa3, 0x2f, 0x44, 0x8b, 0x9c, 0x36, 0xa3, 0x4a, 0x4b, 0x9f,
-                0xf
-            });
+            // The interface ID of the engine's event interface.
+            Guid iid = typeof(_IEngineEvents).GUID;
             // If the container does not offer this interface, the call fails with a COM exception.
             // The exception propagates out of the add accessor after its finally releases the
             // lock, and the field stays null.
-            m_ConnectionPointContainer.FindConnectionPoint(ref g, out pCP);
-            m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint)pCP;
+            m_ConnectionPointContainer.FindConnectionPoint(ref iid, out m_ConnectionPoint);
             m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 
