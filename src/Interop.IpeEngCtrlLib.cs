@@ -176,7 +176,6 @@ namespace IpeEngCtrlLib {
                 // Init, the list or the connection point.
                 System.Threading.Monitor.Enter(this);
                 try {
-                    int cookie;
                     _IEngineEvents_SinkHelper helper;
                     // This branch runs for the first subscriber, or for the first subscriber after
                     // the last one was removed.
@@ -186,8 +185,7 @@ namespace IpeEngCtrlLib {
                     helper = new _IEngineEvents_SinkHelper();
                     // The sink is listed only after Advise succeeds, so a failed Advise leaves no
                     // stale entry in the list.
-                    m_ConnectionPoint.Advise(helper, out cookie);
-                    helper.m_dwCookie = cookie;
+                    m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                     helper.m_RunCompletedDelegate = value;
                     m_aEventSinkHelpers.Add(helper);
                 }
@@ -243,7 +241,6 @@ namespace IpeEngCtrlLib {
             add {
                 System.Threading.Monitor.Enter(this);
                 try {
-                    int cookie;
                     _IEngineEvents_SinkHelper helper;
                     if (m_ConnectionPoint == null) {
                         Init();
@@ -251,8 +248,7 @@ namespace IpeEngCtrlLib {
                     helper = new _IEngineEvents_SinkHelper();
                     // There is one Advise per handler. With three ReporterDisplay handlers, the
                     // engine holds three sinks and each handler runs once per displayed text.
-                    m_ConnectionPoint.Advise(helper, out cookie);
-                    helper.m_dwCookie = cookie;
+                    m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                     helper.m_ReporterDisplayDelegate = value;
                     m_aEventSinkHelpers.Add(helper);
                 }
@@ -297,7 +293,6 @@ namespace IpeEngCtrlLib {
             add {
                 System.Threading.Monitor.Enter(this);
                 try {
-                    int cookie;
                     _IEngineEvents_SinkHelper helper;
                     if (m_ConnectionPoint == null) {
                         Init();
@@ -305,8 +300,7 @@ namespace IpeEngCtrlLib {
                     helper = new _IEngineEvents_SinkHelper();
                     // Each cookie is unique to its sink, and that sink's remove later depends on
                     // it.
-                    m_ConnectionPoint.Advise(helper, out cookie);
-                    helper.m_dwCookie = cookie;
+                    m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                     helper.m_ReporterClearDelegate = value;
                     m_aEventSinkHelpers.Add(helper);
                 }
@@ -350,7 +344,6 @@ namespace IpeEngCtrlLib {
             add {
                 System.Threading.Monitor.Enter(this);
                 try {
-                    int cookie;
                     _IEngineEvents_SinkHelper helper;
                     if (m_ConnectionPoint == null) {
                         Init();
@@ -358,8 +351,7 @@ namespace IpeEngCtrlLib {
                     helper = new _IEngineEvents_SinkHelper();
                     // If Advise throws here, the exception reaches the caller and no sink is kept
                     // for this handler.
-                    m_ConnectionPoint.Advise(helper, out cookie);
-                    helper.m_dwCookie = cookie;
+                    m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                     helper.m_OnRunErrorDelegate = value;
                     m_aEventSinkHelpers.Add(helper);
                 }
@@ -401,7 +393,6 @@ namespace IpeEngCtrlLib {
             add {
                 System.Threading.Monitor.Enter(this);
                 try {
-                    int cookie;
                     _IEngineEvents_SinkHelper helper;
                     if (m_ConnectionPoint == null) {
                         Init();
@@ -409,8 +400,7 @@ namespace IpeEngCtrlLib {
                     helper = new _IEngineEvents_SinkHelper();
                     // Advise runs under the lock, so cookies and list entries are added in the
                     // same order as the adds.
-                    m_ConnectionPoint.Advise(helper, out cookie);
-                    helper.m_dwCookie = cookie;
+                    m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                     helper.m_RunStopDelegate = value;
                     m_aEventSinkHelpers.Add(helper);
                 }
@@ -454,15 +444,13 @@ namespace IpeEngCtrlLib {
             add {
                 System.Threading.Monitor.Enter(this);
                 try {
-                    int cookie;
                     _IEngineEvents_SinkHelper helper;
                     if (m_ConnectionPoint == null) {
                         Init();
                     }
                     helper = new _IEngineEvents_SinkHelper();
                     // Every handler of this event costs one more connection to the engine.
-                    m_ConnectionPoint.Advise(helper, out cookie);
-                    helper.m_dwCookie = cookie;
+                    m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                     helper.m_UserProgramEventDelegate = value;
                     m_aEventSinkHelpers.Add(helper);
                 }
@@ -506,7 +494,6 @@ namespace IpeEngCtrlLib {
             add {
                 System.Threading.Monitor.Enter(this);
                 try {
-                    int cookie;
                     _IEngineEvents_SinkHelper helper;
                     if (m_ConnectionPoint == null) {
                         Init();
@@ -514,8 +501,7 @@ namespace IpeEngCtrlLib {
                     helper = new _IEngineEvents_SinkHelper();
                     // A second BeforeLoad handler gets its own sink and cookie rather than sharing
                     // the first handler's.
-                    m_ConnectionPoint.Advise(helper, out cookie);
-                    helper.m_dwCookie = cookie;
+                    m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                     helper.m_BeforeLoadDelegate = value;
                     m_aEventSinkHelpers.Add(helper);
                 }
@@ -559,7 +545,6 @@ namespace IpeEngCtrlLib {
             add {
                 System.Threading.Monitor.Enter(this);
                 try {
-                    int cookie;
                     _IEngineEvents_SinkHelper helper;
                     if (m_ConnectionPoint == null) {
                         Init();
@@ -567,8 +552,7 @@ namespace IpeEngCtrlLib {
                     helper = new _IEngineEvents_SinkHelper();
                     // The sink is visible to the engine from this point, before its delegate is
                     // set below.
-                    m_ConnectionPoint.Advise(helper, out cookie);
-                    helper.m_dwCookie = cookie;
+                    m_ConnectionPoint.Advise(helper, out helper.m_dwCookie);
                     helper.m_AfterLoadDelegate = value;
                     m_aEventSinkHelpers.Add(helper);
                 }
