@@ -7,14 +7,14 @@ using IpeEngCtrlLib.StandIn;
 using Xunit;
 using static IpeEngCtrlLib.I_ENG_ERROR;
 
-// One test a job of the library, each through Engine as a caller uses it, on the stand-in engine.
-public class JobTests : IDisposable
+// One test for each use of the library, through Engine as a caller uses it, on the stand-in engine.
+public class EngineTests : IDisposable
 {
     private readonly StandInEngine standIn = new StandInEngine(2, 640, 480, 8);
     private readonly Engine engine;
     private readonly string dir = Directory.CreateTempSubdirectory().FullName;
 
-    public JobTests()
+    public EngineTests()
     {
         engine = standIn;
     }
